@@ -917,7 +917,7 @@ namespace CSV_Reader
     /// </summary>
     private void ToggleSortOrder(int column)
     {
-      if (column == SortColumn)
+      if (column == SortColumn && Order != SortOrder.None)
       {
         // Reverse the current sort direction for this column.
         if (Order == SortOrder.Ascending)
