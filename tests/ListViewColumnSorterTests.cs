@@ -4,7 +4,6 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
-using CSV_Reader;
 using Xunit;
 
 namespace CSV_Reader.Tests
