@@ -895,7 +895,7 @@ namespace CSV_Reader
       else
       {
         double retNum;
-        return double.TryParse(theValue, System.Globalization.NumberStyles.Integer, System.Globalization.NumberFormatInfo.InvariantInfo, out retNum);
+        return double.TryParse(theValue, out retNum);
       }
     }
     private Boolean IsDate(string Date)
@@ -932,15 +932,12 @@ namespace CSV_Reader
       else
       {
         // Set the column number that is to be sorted; default to ascending.
-        if (column < coltypesCollection.Count)
-        {
-          SortColumn = column;
-          //For 'ByteSize' type columns select descending or ascending depending upon what the initial click should select. Just what I prefer.
-          if (coltypesCollection[column].SortType == SortColumnTypes.ByteSize)
-            Order = SortOrder.Descending;
-          else
-            Order = SortOrder.Ascending;
-        }
+        SortColumn = column;
+        //For 'ByteSize' type columns select descending or ascending depending upon what the initial click should select. Just what I prefer.
+        if (column < coltypesCollection.Count && coltypesCollection[column].SortType == SortColumnTypes.ByteSize)
+          Order = SortOrder.Descending;
+        else
+          Order = SortOrder.Ascending;
       }
     }
     #endregion SortingLogic

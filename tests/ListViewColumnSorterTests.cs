@@ -51,7 +51,7 @@ namespace CSV_Reader.Tests
     [Fact]
     public void ClickSortsAscendingThenDescendingAndByteSizeDescendingFirst()
     {
-      ClickableListView listView = MakeListView(new[] { "2 MB", "b" }, new[] { "900 byte(s)", "c" }, new[] { "1 GB", "a" });
+      ClickableListView listView = MakeListView(new[] { "2 MB", "b", "y" }, new[] { "900 byte(s)", "c", "z" }, new[] { "1 GB", "a", "x" });
       ListViewColumnSorter sorter = new ListViewColumnSorter(listView, true, SortColumnTypes.ByteSize, SortColumnTypes.StringType);
 
       listView.ClickColumn(0);
@@ -62,7 +62,9 @@ namespace CSV_Reader.Tests
       Assert.Equal(new[] { "a", "b", "c" }, Column(listView, 1));
       listView.ClickColumn(1);
       Assert.Equal(new[] { "c", "b", "a" }, Column(listView, 1));
-      Assert.Equal(1, sorter.SelectedColumn);
+      listView.ClickColumn(2); // past the configured types: sorts as text
+      Assert.Equal(new[] { "x", "y", "z" }, Column(listView, 2));
+      Assert.Equal(2, sorter.SelectedColumn);
       Assert.Same(sorter, listView.ListViewItemSorter);
     }
 
@@ -71,7 +73,7 @@ namespace CSV_Reader.Tests
     {
       ListView listView = MakeListView(
         new[] { "b", "10", "2024-10-01", "ab", "10", "2 MB" },
-        new[] { "C", "9", "2024-9-30", "ba", "9", "1.5 KB" },
+        new[] { "C", "9", "2024-9-30", "ba", "9.5", "1.5 KB" },
         new[] { "a", "100", "2023-12-24", "ca", "x", "1 GB" },
         new[] { "D", "-3", "2024-1-5", "cb", "-2", "900 byte(s)" });
       ListViewColumnSorter sorter = new ListViewColumnSorter();
@@ -86,7 +88,7 @@ namespace CSV_Reader.Tests
         new[] { "-3", "9", "10", "100" },
         new[] { "2023-12-24", "2024-1-5", "2024-9-30", "2024-10-01" },
         new[] { "ba", "ca", "ab", "cb" },
-        new[] { "-2", "9", "10", "x" },
+        new[] { "-2", "9.5", "10", "x" },
         new[] { "900 byte(s)", "1.5 KB", "2 MB", "1 GB" },
       };
 
