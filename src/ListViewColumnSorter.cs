@@ -339,7 +339,7 @@ namespace CSV_Reader
     }
     #endregion Utility Functions
 
-    #region IComparer Members
+    #region Column Header Images
 
     public void SetColSortImage()
     {
@@ -479,7 +479,7 @@ namespace CSV_Reader
     }
     #endregion
 
-    #region IComparer Members
+    #region Properties
     public Int32 ColumnCount
     {
       get
@@ -593,7 +593,7 @@ namespace CSV_Reader
         backGroundSortColor = value;
       }
     }
-    #endregion IComparer Members
+    #endregion Properties
 
     #region Manipulators
     public void Disable()
