@@ -1144,11 +1144,11 @@ namespace CSV_Reader
       }
       else if (filesize < MBSIZE)
       {
-        return (filesize / 1024.0).ToString("0.00") + " " + KB;
+        return (filesize / (1.0 * KBSIZE)).ToString("0.00") + " " + KB;
       }
       else if (filesize < GBSIZE)
       {
-        return (filesize / 1048576.0).ToString("0.00") + " " + MB; //MB Size example
+        return (filesize / (1.0 * MBSIZE)).ToString("0.00") + " " + MB; //MB Size example
       }
       else
       {
