@@ -324,7 +324,7 @@ namespace CSV_Reader
           points[1] = new Point(12, 3);
           points[2] = new Point(7, 12);
 
-          graph.FillPolygon(Brushes.LightGray, points); ;
+          graph.FillPolygon(Brushes.LightGray, points);
           graph.DrawLine(darkPen, 2, 3, 12, 3);
           graph.DrawLine(lightPen, 12, 3, 7, 12);
           graph.DrawLine(darkPen, 7, 12, 2, 3);
@@ -380,14 +380,12 @@ namespace CSV_Reader
     public void SetColSortImage(ref ListView theListView, Int32 Column, SortOrder sortOrder)
     {
       LVCOLUMN lvC = new LVCOLUMN();
-      IntPtr ptrHeader = new IntPtr();
-      IntPtr ptrFirst = new IntPtr();
 
       // sending the message to get the handle of the listview header
-      ptrHeader = SendMessage(theListView.Handle, LVM_GETHEADER, 0, 0);
+      IntPtr ptrHeader = SendMessage(theListView.Handle, LVM_GETHEADER, 0, 0);
 
-      // Seting the imagelist in header and getting the IntPtr of the first image in the imagelist
-      ptrFirst = SendMessage(ptrHeader, HDM_SETIMAGELIST, 0, SortingImgList.Handle);
+      // Seting the imagelist in header
+      SendMessage(ptrHeader, HDM_SETIMAGELIST, 0, SortingImgList.Handle);
 
       // Initializing all the coulumns by setting image less
       for (int i = 0; i <= theListView.Columns.Count - 1; i++)
@@ -435,7 +433,7 @@ namespace CSV_Reader
           lvC.pszText = IntPtr.Zero;
 
           // Time to fire the beast
-          ptrFirst = SendMessage(theListView.Handle, LVM_SETCOLUMN, i, ref lvC);
+          SendMessage(theListView.Handle, LVM_SETCOLUMN, i, ref lvC);
         }
         else
         {
@@ -469,8 +467,8 @@ namespace CSV_Reader
         SortingImgList.Images.Add(GetArrowBitmap(ArrowType.Transparent));
         SortingImgList.Images.Add(GetArrowBitmap(ArrowType.Ascending));
         SortingImgList.Images.Add(GetArrowBitmap(ArrowType.Descending));
-        IntPtr hDC = SendMessage(theListView.Handle, LVM_GETHEADER, 0, 0);
-        IntPtr res = SendMessage(hDC, HDM_SETIMAGELIST, 0, SortingImgList.Handle);
+        IntPtr ptrHeader = SendMessage(theListView.Handle, LVM_GETHEADER, 0, 0);
+        SendMessage(ptrHeader, HDM_SETIMAGELIST, 0, SortingImgList.Handle);
       }
       catch (Exception ex)
       {
